@@ -1,0 +1,8 @@
+namespace Torrivik.Core.Synchronizers.Implementations.Adapters.Settings
+{
+    public enum ImportMode
+    {
+        Full = 1,
+        Partial = 2
+    }
+}
