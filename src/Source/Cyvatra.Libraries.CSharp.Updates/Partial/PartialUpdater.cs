@@ -228,7 +228,7 @@ public class PartialUpdater
 
             {
                 var milliseconds = long.Parse(container.Update);
-                var dt2 = milliseconds.ParseTimestamp();
+                DateTimeOffset dt2 = milliseconds.ParseTimestamp();
 
                 return ParsedValue.Success(dt2);
             }

@@ -1,4 +1,4 @@
-namespace Torrivik.Core.Synchronizers.Implementations.Adapters.Settings
+namespace Cyvatra.Libraries.CSharp.Updates.Synchronizers.Settings
 {
     public enum ImportMode
     {

@@ -1,0 +1,10 @@
+using System.Linq.Expressions;
+using Cyvatra.Libraries.CSharp.Updates.Synchronizers.Abstractions.Collections;
+
+namespace Cyvatra.Libraries.CSharp.Updates.Synchronizers.Abstractions.Groups;
+
+public interface IGroupsSynchronizeAdapter<TEntity, TGroupKey, TKey> : ICollectionSynchronizeAdapter<TEntity, TKey>
+    where TEntity : class
+{
+    Expression<Func<TEntity, TGroupKey>> GroupKeySelector { get; }
+}
