@@ -11,7 +11,7 @@ public static class MembersCache
     public static IReadOnlyList<Member> Members<T>()
         => members.GetOrAdd(typeof(T), type => type
             .GetProperties(BindingFlags.Public | BindingFlags.Instance)
-            .Select(p => new Member(p.Name, p.CanWrite, p.PropertyType))
+            .Select(p => new Member(p.Name, p.SetMethod?.IsPublic == true, p.PropertyType))
             .ToArray());
 }
 

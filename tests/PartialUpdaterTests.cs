@@ -23,6 +23,7 @@ public class PartialUpdaterTests
         public DateTimeOffset? Stamp { get; set; }
         public Size? Size { get; set; }
         public string ReadOnly => "fixed";
+        public int Hidden { get; private set; }
     }
 
     private static PartialUpdateContainer Set(string property, string update) => new(property, update);
@@ -52,6 +53,9 @@ public class PartialUpdaterTests
         Assert.False(PartialUpdater.DetectChanges(target, updates));
         Assert.True(PartialUpdater.DetectChanges(target, [Set("Count", "4")]));
         Assert.Equal(3, target.Count);
+
+        PartialUpdater.Apply(target, Set("Ratio", "-0,5"), Set("Weight", "-3,5"));
+        Assert.Equal((-0.5f, -3.5), (target.Ratio, target.Weight));
     }
 
     [Fact]
@@ -60,10 +64,10 @@ public class PartialUpdaterTests
         var target = new Target { Text = "kept" };
 
         var result = PartialUpdater.Apply(target,
-            Set("Missing", "1"), Set("ReadOnly", "x"), Set("Count", "many"), Set("Color", "7"), Set("When", "soon"), Set("Text", "kept"));
+            Set("Missing", "1"), Set("ReadOnly", "x"), Set("Hidden", "5"), Set("Count", "many"), Set("Color", "7"), Set("When", "soon"), Set("Text", "kept"));
 
         Assert.False(result.Changed);
-        Assert.Equal((0, Color.Red, default(DateTime), "kept"), (target.Count, target.Color, target.When, target.Text));
+        Assert.Equal((0, 0, Color.Red, default(DateTime), "kept"), (target.Count, target.Hidden, target.Color, target.When, target.Text));
     }
 
     [Fact]

@@ -179,12 +179,12 @@ public class PartialUpdater
             return ParsedValue.Success(l);
         }
 
-        if (typeof(float) == propertyType && float.TryParse(container.Update.Replace(",", "."), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var f))
+        if (typeof(float) == propertyType && float.TryParse(container.Update.Replace(",", "."), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var f))
         {
             return ParsedValue.Success(f);
         }
 
-        if (typeof(double) == propertyType && double.TryParse(container.Update.Replace(",", "."), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var d))
+        if (typeof(double) == propertyType && double.TryParse(container.Update.Replace(",", "."), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out var d))
         {
             return ParsedValue.Success(d);
         }
