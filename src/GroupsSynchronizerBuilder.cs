@@ -47,7 +47,7 @@ namespace Cyvatra.Libraries.CSharp.Updates.Synchronizers.Groups
             IGroupsAtomicSynchronizeAdapter<TEntity, TGroupKey, TKey> adapter, Action<GroupsSynchronizerSettings>? setupAction = null)
             where TEntity : class
         {
-            return new GroupsSynchronizer<TEntity, TGroupKey, TKey>(adapter, SetupForPartialImport);
+            return new GroupsSynchronizer<TEntity, TGroupKey, TKey>(adapter, SetupForPartialImport + setupAction);
         }
 
         public static GroupsSynchronizer<TEntity, TGroupKey, TKey> ForSync<TEntity, TGroupKey, TKey>(IGroupsAtomicSynchronizeAdapter<TEntity, TGroupKey, TKey> adapter)
@@ -68,7 +68,7 @@ namespace Cyvatra.Libraries.CSharp.Updates.Synchronizers.Groups
             where TEntity : class
         {
             var atomicAdapter = new GroupSynchronizeBindingAdapterWrapper<TEntity, TGroupKey, TKey>(adapter);
-            return new GroupsSynchronizer<TEntity, TGroupKey, TKey>(atomicAdapter, SetupForPartialImport);
+            return new GroupsSynchronizer<TEntity, TGroupKey, TKey>(atomicAdapter, SetupForPartialImport + setupAction);
         }
 
         public static GroupsSynchronizer<TEntity, TGroupKey, TKey> ForSync<TEntity, TGroupKey, TKey>(IGroupsBindingSynchronizeAdapter<TEntity, TGroupKey, TKey> adapter)
@@ -81,7 +81,7 @@ namespace Cyvatra.Libraries.CSharp.Updates.Synchronizers.Groups
         private static void SetupForPartialImport(GroupsSynchronizerSettings settings)
         {
             settings.InsideGroupImportMode = Settings.ImportMode.Partial;
-            settings.ImportMode = Settings.ImportMode.Full;
+            settings.ImportMode = Settings.ImportMode.Partial;
             settings.AllowAdd = true;
             settings.AllowUpdate = true;
             settings.AllowRemove = false;

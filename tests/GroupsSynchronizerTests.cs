@@ -31,6 +31,10 @@ public class GroupsSynchronizerTests
             Assert.Equal(["g3.a:n"], Codes(result.WasNotUpdated));
             Assert.Equal(["g1.b:n", "g2.x:n"], Codes(result.WasRemoved));
         }
+
+        synchronizer.Settings.ImportMode = ImportMode.Partial;
+        var emptied = synchronizer.Sync(new Dictionary<string, IEnumerable<Item>> { ["g2"] = [] }, Stored());
+        Assert.Equal(["g2.x:n"], Codes(emptied.WasRemoved));
     }
 
     [Fact]
@@ -41,7 +45,10 @@ public class GroupsSynchronizerTests
         Assert.Equal(["g1.c:n"], Codes(link.WasAdded));
         Assert.Empty(link.WasUpdated);
         Assert.Empty(link.WasRemoved);
-        Assert.Equal(["g1.a:n", "g2.x:n", "g3.a:n"], Codes(link.WasNotUpdated));
+        Assert.Equal(["g1.a:n", "g3.a:n"], Codes(link.WasNotUpdated));
+        var noAdd = GroupsSynchronizerBuilder.ForPartialImport(new LinkGroupsSynchronizeAdapter<Item, string, string>(e => e.Group, e => e.Code),
+            s => s.AllowAdd = false).Sync(Import(), Stored());
+        Assert.Equal(["g1.a:n", "g1.c:n", "g3.a:n"], Codes(noAdd.WasNotUpdated));
 
         var bindings = new UpdateBindings<Item> { { nameof(Item.Name), null } };
         var bound = GroupsSynchronizerBuilder.Custom(new BindingsGroupsSynchronizeAdapter<Item, string, string>(e => e.Group, e => e.Code, bindings),

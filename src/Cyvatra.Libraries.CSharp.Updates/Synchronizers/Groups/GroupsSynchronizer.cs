@@ -90,7 +90,7 @@ public class GroupsSynchronizer<TEntity, TGroupKey, TKey>
         IReadOnlyDictionary<TGroupKey, IEnumerable<TEntity>> import, IEnumerable<TEntity> stored)
     {
         Dictionary<KeyContainer<TGroupKey>, IEnumerable<TEntity>> groupedImport
-            = import.SelectMany(e => e.Value.GroupBy(_ => e.Key)).ToDictionary();
+            = import.ToDictionary(e => new KeyContainer<TGroupKey>(e.Key), e => e.Value, new KeyContainer<TGroupKey>.Comparator());
         
         Dictionary<KeyContainer<TGroupKey>, IEnumerable<TEntity>> groupedStored
             = GroupEntities(stored);
