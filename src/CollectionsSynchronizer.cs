@@ -119,10 +119,10 @@ namespace Cyvatra.Libraries.CSharp.Updates.Synchronizers.Collections
             var keyGroups = stored.GroupBy(e => _keySelector.Invoke(e));
             foreach (var keyGroup in keyGroups)
             {
-                var doubles = keyGroup.Skip(1);
-                if (doubles.Any())
+                var duplicates = keyGroup.Skip(1);
+                if (duplicates.Any())
                 {
-                    index.Remove(doubles, Settings.AllowRemove);
+                    index.Remove(duplicates, Settings.AllowRemove);
                 }
                 var key = new KeyContainer<TKey>(keyGroup.Key);
                 var value = keyGroup.First();

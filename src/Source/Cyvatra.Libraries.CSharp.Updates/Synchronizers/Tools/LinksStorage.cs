@@ -24,12 +24,12 @@ internal class LinksStorage<TTarget, TSource, TKey> : ILinksStorage<TTarget, TSo
         _targetMap = index.Link(targetKeySelector, replace);
 
         var sourceKeySelectorCompiled = sourceKeySelector.Compile();
-        var sourceSource =
+        var sourceDictionary =
             source
                 .Where(e => _targetMap.Contains(sourceKeySelectorCompiled(e)))
                 .ToSortedDictionary(sourceKeySelectorCompiled, e => e, replace);
 
-        _sourceMap = new LinksMap<TSource, TKey>(sourceSource);
+        _sourceMap = new LinksMap<TSource, TKey>(sourceDictionary);
     }
 
     ILinksMap<TTarget, TKey> ILinksStorage<TTarget, TSource, TKey>.Target => _targetMap;

@@ -9,8 +9,8 @@ namespace Cyvatra.Libraries.CSharp.Updates.Extensions.Synchronizers.Tools
         internal static EntityChanges<TEntity> Add<TEntity>(this EntityChanges<TEntity> changes, string propertyName)
             where TEntity : class
         {
-            var xPath = CreatePropertySelector<TEntity>(propertyName);
-            changes.Add(xPath);
+            var propertySelector = CreatePropertySelector<TEntity>(propertyName);
+            changes.Add(propertySelector);
             return changes;
         }
 

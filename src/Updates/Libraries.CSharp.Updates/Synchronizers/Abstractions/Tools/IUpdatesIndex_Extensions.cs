@@ -169,8 +169,8 @@ namespace Cyvatra.Libraries.CSharp.Updates.Synchronizers.Abstractions.Tools
             if (!useSoftRemoval)
                 return;
 
-            var forDelete = index.WasNotUpdated;
-            ProcessNonUpdatedWithSoftRemoval(forDelete, set);
+            var nonUpdated = index.WasNotUpdated;
+            ProcessNonUpdatedWithSoftRemoval(nonUpdated, set);
         }
 
         private static void ProcessNonUpdatedWithSoftRemoval<TEntity>(IEnumerable<TEntity> nonUpdated, DbSet<TEntity> set)
