@@ -22,7 +22,6 @@ internal sealed class SynchronizationProvider<TContext> : ISynchronizationProvid
     private readonly IServiceProvider _serviceProvider;
     private readonly IExecutionStrategy _executionStrategy;
     private readonly IBugReporter _reporter;
-    private readonly ISynchronizationProvider self;
     
     public SynchronizationProvider(
         TContext context,
@@ -33,7 +32,6 @@ internal sealed class SynchronizationProvider<TContext> : ISynchronizationProvid
         _serviceProvider = serviceProvider;
         _executionStrategy = context.Database.CreateExecutionStrategy();
         _reporter = reporter;
-        self = this;
     }
 
     async Task<IUpdatesIndex<T>> ISynchronizationProvider.ImportAsync<T>(

@@ -40,9 +40,8 @@ public class PartialUpdater
     public static bool DetectChanges<TSource>(TSource source, IEnumerable<IUpdateContainer> updates)
     {
         var bindings = BuildBindings<TSource>(updates);
-        var changes = UpdateAdapter.DetectChanges<TSource>(source, bindings);
 
-        return changes;
+        return UpdateAdapter.DetectChanges<TSource>(source, bindings);
     }
 
     public static bool DetectChanges<TSource>(TSource source, IEnumerable<IUpdateContainer> updates, PropertyBindings bindings)
@@ -211,12 +210,9 @@ public class PartialUpdater
                 return ParsedValue.Success(dt);
             }
 
-            {
-                var milliseconds = long.Parse(container.Update);
-                var dt2 = milliseconds.ParseTimestamp();
+            var milliseconds = long.Parse(container.Update);
 
-                return ParsedValue.Success(dt2);
-            }
+            return ParsedValue.Success(milliseconds.ParseTimestamp());
         }
 
         if (typeof(DateTimeOffset) == propertyType || typeof(DateTimeOffset?) == propertyType)
@@ -226,20 +222,15 @@ public class PartialUpdater
                 return ParsedValue.Success(dt);
             }
 
-            {
-                var milliseconds = long.Parse(container.Update);
-                DateTimeOffset dt2 = milliseconds.ParseTimestamp();
+            var milliseconds = long.Parse(container.Update);
+            DateTimeOffset timestamp = milliseconds.ParseTimestamp();
 
-                return ParsedValue.Success(dt2);
-            }
+            return ParsedValue.Success(timestamp);
         }
 
         try
         {
-            var json = JsonConvert.DeserializeObject(container.Update, propertyType);
-
-            return ParsedValue.Success(json);
-
+            return ParsedValue.Success(JsonConvert.DeserializeObject(container.Update, propertyType));
         }
         catch
         {

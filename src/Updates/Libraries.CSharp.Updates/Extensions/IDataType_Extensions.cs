@@ -17,10 +17,8 @@ namespace Cyvatra.Libraries.CSharp.Updates.Extensions
                 return;
             }
 
-            {
-                entity.Deleted = deleted;
-                entity.DeletedAt = null;
-            }
+            entity.Deleted = deleted;
+            entity.DeletedAt = null;
         }
 
         #endregion

@@ -58,9 +58,7 @@ internal sealed class KeyContainer<TKey>
                 return 0;
             }
 
-            var hash = container._raw.GetHashCode();
-
-            return hash;
+            return container._raw.GetHashCode();
         }
 
         #endregion
