@@ -210,9 +210,7 @@ public class PartialUpdater
                 return ParsedValue.Success(dt);
             }
 
-            var milliseconds = long.Parse(container.Update);
-
-            return ParsedValue.Success(milliseconds.ParseTimestamp());
+            return ParsedValue.Success(Converters.DateTimeFromTimestamp(container.Update));
         }
 
         if (typeof(DateTimeOffset) == propertyType || typeof(DateTimeOffset?) == propertyType)
@@ -222,10 +220,7 @@ public class PartialUpdater
                 return ParsedValue.Success(dt);
             }
 
-            var milliseconds = long.Parse(container.Update);
-            DateTimeOffset timestamp = milliseconds.ParseTimestamp();
-
-            return ParsedValue.Success(timestamp);
+            return ParsedValue.Success(Converters.DateTimeOffsetFromTimestamp(container.Update));
         }
 
         try
